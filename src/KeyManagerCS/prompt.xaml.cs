@@ -40,6 +40,8 @@ namespace KeyManagerCtrlCS {
 
         private void Window_ContentRendered(object sender, EventArgs e)
         {
+            txtUserID.SelectAll();
+            txtUserID.Focus();
         }
 
         // パスワード
