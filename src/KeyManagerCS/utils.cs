@@ -107,14 +107,13 @@ namespace KeyManagerCtrlCS
             byte[] byteArrOut  = Encoding.UTF8.GetBytes(strOut);
 
             // generate olen
-            byte[] olenTempBytes   = BitConverter.GetBytes((uint)byteArrOut.Length);
-            byte[] olenBytes       = olenTempBytes;
+            byte[] olenBytes       = BitConverter.GetBytes((uint)byteArrOut.Length);
             Marshal.Copy(olenBytes, 0, ptrOutSize, olenBytes.Length);
 
             // generate szResult
             IntPtr intPtrOut = Marshal.AllocHGlobal(byteArrOut.Length);
             Marshal.Copy(byteArrOut, 0, intPtrOut, byteArrOut.Length);
-            *(System.IntPtr*)pSzOut = (IntPtr)intPtrOut;
+            *(System.IntPtr*)pSzOut = intPtrOut;
         }
 
         public static void FreeBuffer(System.IntPtr sz)
