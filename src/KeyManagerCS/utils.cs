@@ -94,11 +94,11 @@ namespace KeyManagerCtrlCS
         public static unsafe void do_Prompt(IntPtr szIn, UInt32 uInSize, IntPtr pSzOut, IntPtr ptrOutSize)
         {
             // set string to szIn
-            byte[] arrA = new byte[(int)uInSize];
-            Marshal.Copy(szIn, arrA, 0, arrA.Length);
+            byte[] byteArrIn = new byte[(int)uInSize];
+            Marshal.Copy(szIn, byteArrIn, 0, byteArrIn.Length);
 
             // convert to Unicode from UTF-8
-            string strUnicodeString    = Encoding.UTF8.GetString(arrA);
+            string strUnicodeString    = Encoding.UTF8.GetString(byteArrIn);
 
             // prompt
             string strOut = doPrompt(strUnicodeString);
