@@ -93,7 +93,7 @@ namespace KeyManagerCtrlCS.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Request uesr certificate.
+        ///   Looks up a localized string similar to Request user certificate.
         /// </summary>
         public static string messageRequestUserCertificate {
             get {
